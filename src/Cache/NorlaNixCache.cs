@@ -34,8 +34,9 @@ namespace NorlaNix.Core.Cache
         cacheModel.Value = data;
         CacheItem item = new CacheItem(cacheKey, cacheModel);
         // When the key is already cached, AddOrGetExisting keeps the earlier entry and its expiry,
-        // and the model built here is discarded.
-        return (CacheModel)this.Cache.AddOrGetExisting(item, policy).Value;
+        // and the model built here is discarded; on a miss its item's Value is null, so the model
+        // built here is returned.
+        return (CacheModel)this.Cache.AddOrGetExisting(item, policy).Value ?? cacheModel;
       }
       else
         return GetCacheModelObject(cacheKey, data, cacheTime);
