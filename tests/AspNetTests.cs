@@ -3,6 +3,8 @@ namespace NorlaNix.Core.Tests
   using System;
   using System.Globalization;
   using System.IO;
+  using System.Linq;
+  using System.Threading.Tasks;
   using System.Web;
   using System.Web.Hosting;
   using NorlaNix.Core.Log;
@@ -72,6 +74,18 @@ namespace NorlaNix.Core.Tests
       string exception = File.ReadAllText("Logs/NorlaNix_" + day + "_Exception.txt");
       Assert.Contains("[broken] - ", exception);
       Assert.Contains("LogAppendsTimestampedLinesPerLevel", exception);
+    }
+
+    [Fact]
+    public void LogKeepsEveryLineOfConcurrentWrites()
+    {
+      string path = "Logs/NorlaNix_" + DateTime.Today.ToString("yyyyMMdd") + "_Warning.txt";
+      Directory.CreateDirectory("Logs");
+      File.Delete(path);
+
+      host.Run("http://localhost/", () => { Parallel.For(0, 1000, i => NorlaNixLog.Warning("line " + i)); return null; });
+
+      Assert.Equal(1000, File.ReadAllLines(path).Select(line => line.Substring(line.IndexOf(": line "))).Distinct().Count());
     }
 
     [Theory]

@@ -86,6 +86,7 @@ namespace NorlaNix.Core.Tests
     {
       byte[] bytes = Bytes(300000);
       File.WriteAllBytes(Path.Combine(server.Root, "down.bin"), bytes);
+      File.WriteAllBytes(local, Bytes(300100));
 
       ftp.Download("/", "down.bin", local);
 

@@ -103,7 +103,7 @@ namespace NorlaNix.Core.Ftp
     /// <param name="destFile">Destination path+file to write</param>
     public void Download(string path, string file, string destFile)
     {
-      Download(path, file, () => File.OpenWrite(destFile));
+      Download(path, file, () => File.Create(destFile));
     }
 
     /// <summary>
@@ -184,7 +184,7 @@ namespace NorlaNix.Core.Ftp
 
       // GetResponse sends the command, and a failure status from the server surfaces as a
       // WebException.
-      request.GetResponse();
+      request.GetResponse().Close();
     }
 
     /// <summary>
@@ -200,7 +200,7 @@ namespace NorlaNix.Core.Ftp
       request.KeepAlive = false;
       request.Method = WebRequestMethods.Ftp.MakeDirectory;
 
-      request.GetResponse();
+      request.GetResponse().Close();
     }
 
     /// <summary>
@@ -214,7 +214,7 @@ namespace NorlaNix.Core.Ftp
       request.KeepAlive = false;
       request.Method = WebRequestMethods.Ftp.RemoveDirectory;
 
-      request.GetResponse();
+      request.GetResponse().Close();
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 /*
  * Appends timestamped lines to daily log files. Verbose, Warning and Exception first set the
- * static FileName to the day plus a level suffix, then call Write, which relies on that value. On
+ * thread-static FileName to the day plus a level suffix, then call Write, which relies on that
+ * value, so a request logging on another thread cannot change it in between. On
  * every call Write reloads Config\NorlaNix.xml from the application root to find the log folder,
  * creates the folder if needed, and appends one line.
  */
@@ -16,7 +17,13 @@ namespace NorlaNix.Core.Log
 
   public class NorlaNixLog
   {
-    public static string FileName { get; set; }
+    [ThreadStatic]
+    private static string _fileName;
+
+    // Serializes this application's writes, so that lines written at the same time do not overlap.
+    private static readonly object _writeLock = new object();
+
+    public static string FileName { get { return _fileName; } set { _fileName = value; } }
 
     private static string GetConfig(string key)
     {
@@ -47,7 +54,10 @@ namespace NorlaNix.Core.Log
       // message
       string msg = string.Format("{0}: {1}", DateTime.Now, message);
 
-      using (FileStream stream = new FileStream(fullName, FileMode.OpenOrCreate))
+      // The file is shared for writing, so another process or application writing the same day's
+      // file at the same time does not make this open fail.
+      lock (_writeLock)
+      using (FileStream stream = new FileStream(fullName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
       {
         using (StreamWriter writer = new StreamWriter(stream))
         {
