@@ -11,16 +11,14 @@ namespace NorlaNix.Core.Tools
   {
     public static string GetElement(this XElement element, string name)
     {
-      string defaultVal = "";
-      XElement temp = element.Element(name);
-      return (temp != null) ? temp.Value : defaultVal;
+      XElement child = element.Element(name);
+      return (child != null) ? child.Value : "";
     }
 
     public static string GetAttribute(this XElement element, string name)
     {
-      string defaultVal = "";
-      XAttribute temp = element.Attribute(name);
-      return (temp != null) ? temp.Value : defaultVal;
+      XAttribute attribute = element.Attribute(name);
+      return (attribute != null) ? attribute.Value : "";
     }
   }
 }
