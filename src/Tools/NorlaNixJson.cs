@@ -25,8 +25,7 @@ namespace NorlaNix.Core.Tools
         /// <returns>JSON值</returns>
         public static T FromJsonString<T>(string json)
         {
-            System.Web.Script.Serialization.JavaScriptSerializer scriptSerializer = new JavaScriptSerializer();
-            return scriptSerializer.Deserialize<T>(json);
+            return new JavaScriptSerializer().Deserialize<T>(json);
         }
     }
 }
